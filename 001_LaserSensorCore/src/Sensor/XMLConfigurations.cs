@@ -40,6 +40,7 @@ namespace LaserSensorCore.Sensor
             // below are created, so they stay null.
             try{
                 m_reader = new XmlTextReader(_xmlFile);
+                m_reader.MoveToContent(); //Opens the file, up to the root element
                 m_modes = new List<Mode>();
                 m_sensorList = new List<string>();
                 m_eepromPars = new List<EEPROMPar>();
