@@ -52,7 +52,7 @@ namespace MicroStudio
         // ** Other
         private bool m_connectedStatus = false;
         private SensorDataFormat m_actualData;
-        private LaserSensorCore.Sensor.Units m_activeUnit = Units.UNIT_MM;
+        private LaserSensorCore.Sensor.Units m_activeUnit = Units.Milimeters;
 
         private int MinX = int.MaxValue;
         private int MaxX = int.MinValue;
@@ -383,7 +383,7 @@ namespace MicroStudio
             m_sensor.OnTimeoutError +=new SensorClass.onTimeoutErrorHandler(m_sensor_OnTimeoutError);
 
             xmlFileChooser.ButtonEnabled = false;
-            xmlFileChooser.FWVersion = m_sensor.FWVersion;
+            xmlFileChooser.FWVersion = m_sensor.get_FWVersion();
             xmlFileChooser.requestFileClick();
             m_connectedStatus = true;
             if (m_activeLimits)
@@ -521,7 +521,7 @@ namespace MicroStudio
                 {
                     // m_sensor is null before any connection; the exception is caught below.
                     m_sensor.stopTimer();
-                    m_sensor.startTimer(TimerType.TYPE_MAIN);
+                    m_sensor.startTimer(TimerType.DataRecieving);
                     m_values.deleteAll();
                     graphHistory1.resetGraph();
                     m_lowLimit = graphHistory1.LowLimit;
@@ -531,7 +531,7 @@ namespace MicroStudio
                 else if (tabControlMain.SelectedValue == tabItemProfile)
                 {
                     m_sensor.stopTimer();
-                    byte[] profile = m_sensor.THRProfileX;
+                    byte[] profile = m_sensor.get_THRProfileX();
                     byte[] bValue = new byte[m_xmlConf.SIGNAL.NumActivePix];
                     int idx = 0;
 
@@ -541,7 +541,7 @@ namespace MicroStudio
                         idx++;
                     }
                     profileGraph.BasicGraph = bValue;
-                    m_sensor.startTimer(TimerType.TYPE_PROFILE);
+                    m_sensor.startTimer(TimerType.ProfileXRecieving);
                 }
                 else if (tabControlMain.SelectedValue == tabItemEeprom)
                 {
@@ -558,15 +558,15 @@ namespace MicroStudio
                     }
                 }
 
-                if (m_activeUnit == Units.UNIT_MM)
+                if (m_activeUnit == Units.Milimeters)
                 {
                     lblStreamUnit.Content = "mm";
                 }
-                else if (m_activeUnit == Units.UNIT_IN)
+                else if (m_activeUnit == Units.Inches)
                 {
                     lblStreamUnit.Content = "in";
                 }
-                else if (m_activeUnit == Units.UNIT_PX)
+                else if (m_activeUnit == Units.Pixels)
                 {
                     lblStreamUnit.Content = "px";
                 }
@@ -587,21 +587,21 @@ namespace MicroStudio
 
         private void showValue(int _value)
         {
-            if (m_activeUnit == Units.UNIT_PX)
+            if (m_activeUnit == Units.Pixels)
             {
                 lblXValue.Content = _value.numberToString_fixedZeros();
                 lblXValueUnit.Content = "px";
                 lblMinX.Content = MinX;
                 lblMaxX.Content = MaxX;
             }
-            else if (m_activeUnit == Units.UNIT_MM)
+            else if (m_activeUnit == Units.Milimeters)
             {
                 lblXValue.Content = (units_toMM(_value)).numberToThreeDecimals();
                 lblXValueUnit.Content = "mm";
                 lblMinX.Content = (units_toMM(MinX)).numberToThreeDecimals();
                 lblMaxX.Content = (units_toMM(MaxX)).numberToThreeDecimals();
             }
-            else if (m_activeUnit == Units.UNIT_IN)
+            else if (m_activeUnit == Units.Inches)
             {
                 lblXValue.Content = (units_toIN(_value)).numberToFourDecimals();
                 lblXValueUnit.Content = "in";
@@ -705,20 +705,20 @@ namespace MicroStudio
 
         private void afterUnitChange()
         {
-            if (m_activeUnit == Units.UNIT_PX)
+            if (m_activeUnit == Units.Pixels)
             {
                 gridOffsetChanger.OffsetX = this.m_offsetX.ToString();
-                m_xmlAppConf.DefaultUnit = Units.UNIT_PX;
+                m_xmlAppConf.DefaultUnit = Units.Pixels;
             }
-            else if (m_activeUnit == Units.UNIT_MM)
+            else if (m_activeUnit == Units.Milimeters)
             {
                 gridOffsetChanger.OffsetX = (units_toMM(this.m_offsetX)).numberToThreeDecimals();
-                m_xmlAppConf.DefaultUnit = Units.UNIT_MM;
+                m_xmlAppConf.DefaultUnit = Units.Milimeters;
             }
-            else if (m_activeUnit == Units.UNIT_IN)
+            else if (m_activeUnit == Units.Inches)
             {
                 gridOffsetChanger.OffsetX = (units_toIN(this.m_offsetX)).numberToFourDecimals();
-                m_xmlAppConf.DefaultUnit = Units.UNIT_IN;
+                m_xmlAppConf.DefaultUnit = Units.Inches;
             }
 
             graphHistory1.ActiveUnit = m_activeUnit;
@@ -762,43 +762,65 @@ namespace MicroStudio
             }
         }
 
+        private void createMeasureExcel()
+        {
+            m_excelM = new Microsoft.Office.Interop.Excel.Application();
+            m_excelM.Visible = true;
+            m_workbookM = m_excelM.Workbooks.Add();
+            m_sheetsM = m_workbookM.Worksheets;
+            m_activeSheetM = (Excel.Worksheet)m_sheetsM[1];
+            m_activeSheetM.Range["A1"].Value2 = "X";
+            m_activeSheetM.Range["B1"].Value2 = "Unit";
+            m_excelMeasurePosition = 2;
+            m_excelMeasureCreated = true;
+        }
+
+        private void handleMeasureExcel()
+        {
+            // The value as shown, in the active unit; "-" before the first reading fails to parse.
+            m_rangeM = m_activeSheetM.Range["A" + m_excelMeasurePosition];
+            m_rangeM.Value2 = Double.Parse(lblXValue.Content.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture);
+            m_activeSheetM.Range["B" + m_excelMeasurePosition].Value2 = lblXValueUnit.Content.ToString();
+            m_excelMeasurePosition++;
+        }
+
         //LIVE MEASURE TAB
         private void lblXValueUnit_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // The last true check wins: from PX the order IN then MM means MM is chosen when both
             // are enabled, and so on for the others.
-            if (m_activeUnit == Units.UNIT_PX)
+            if (m_activeUnit == Units.Pixels)
             {
                 if (m_xmlAppConf.IN_ACTIVE)
                 {
-                    m_activeUnit = Units.UNIT_IN;
+                    m_activeUnit = Units.Inches;
                 }
                 if (m_xmlAppConf.MM_ACTIVE)
                 {
-                    m_activeUnit = Units.UNIT_MM;
+                    m_activeUnit = Units.Milimeters;
                 }
             }
-            else if (m_activeUnit == Units.UNIT_MM)
+            else if (m_activeUnit == Units.Milimeters)
             {
                 if (m_xmlAppConf.PX_ACTIVE)
                 {
-                    m_activeUnit = Units.UNIT_PX;
+                    m_activeUnit = Units.Pixels;
                 }
                 if (m_xmlAppConf.IN_ACTIVE)
                 {
-                    m_activeUnit = Units.UNIT_IN;
+                    m_activeUnit = Units.Inches;
                 }
             }
 
-            else if (m_activeUnit == Units.UNIT_IN)
+            else if (m_activeUnit == Units.Inches)
             {
                 if (m_xmlAppConf.MM_ACTIVE)
                 {
-                    m_activeUnit = Units.UNIT_MM;
+                    m_activeUnit = Units.Milimeters;
                 }
                 if (m_xmlAppConf.PX_ACTIVE)
                 {
-                    m_activeUnit = Units.UNIT_PX;
+                    m_activeUnit = Units.Pixels;
                 }
             }
 
@@ -849,7 +871,7 @@ namespace MicroStudio
                 minX = minX - suplPix;
                 maxX = maxX + suplPix;
 
-                m_sensor.startTimer(TimerType.TYPE_MAIN);
+                m_sensor.startTimer(TimerType.DataRecieving);
 
                 // Sets the window to at least 10 units of SPIX_SIZE around flat readings, so a
                 // still target does not give a zero-width view.
@@ -1021,7 +1043,7 @@ namespace MicroStudio
             {
                 try
                 {
-                    if (m_activeUnit == Units.UNIT_PX)
+                    if (m_activeUnit == Units.Pixels)
                     {
                         int min = Int32.Parse(tbLimitsLow.Text);
                         int max = Int32.Parse(tbLimitsHigh.Text);
@@ -1060,7 +1082,7 @@ namespace MicroStudio
 
                         }
                     }
-                    else if (m_activeUnit == Units.UNIT_MM)
+                    else if (m_activeUnit == Units.Milimeters)
                     {
                         int max = units_fromMM(Double.Parse(tbLimitsHigh.Text, CultureInfo.InvariantCulture));
                         int min = units_fromMM(Double.Parse(tbLimitsLow.Text, CultureInfo.InvariantCulture));
@@ -1097,7 +1119,7 @@ namespace MicroStudio
                         }
 
                     }
-                    else if (m_activeUnit == Units.UNIT_IN)
+                    else if (m_activeUnit == Units.Inches)
                     {
                         int max = units_fromIN(Double.Parse(tbLimitsHigh.Text, CultureInfo.InvariantCulture));
                         int min = units_fromIN(Double.Parse(tbLimitsLow.Text, CultureInfo.InvariantCulture));
@@ -1150,17 +1172,17 @@ namespace MicroStudio
 
         private void showZoomInTextboxes()
         {
-            if (m_activeUnit == Units.UNIT_PX)
+            if (m_activeUnit == Units.Pixels)
             {
                 tbLimitsLow.Text = m_lowLimit.numberToString_fixedZeros();
                 tbLimitsHigh.Text = m_highLimit.numberToString_fixedZeros();
             }
-            else if (m_activeUnit == Units.UNIT_MM)
+            else if (m_activeUnit == Units.Milimeters)
             {
                 tbLimitsLow.Text = (units_toMM(m_lowLimit)).numberToThreeDecimals();
                 tbLimitsHigh.Text = (units_toMM(m_highLimit)).numberToThreeDecimals();
             }
-            else if (m_activeUnit == Units.UNIT_IN)
+            else if (m_activeUnit == Units.Inches)
             {
                 tbLimitsLow.Text = (units_toIN(m_lowLimit)).numberToFourDecimals();
                 tbLimitsHigh.Text = (units_toIN(m_highLimit)).numberToFourDecimals();
@@ -1214,8 +1236,8 @@ namespace MicroStudio
                 string strImgPath = dir + "\\profile_" + fileName + ".jpg";
                 string strDataPath = dir + "\\data_" + fileName + ".txt";
 
-                byte[] thrProfile = m_sensor.THRProfileX;
-                byte[] ccdProfile = m_sensor.CCDProfileX;
+                byte[] thrProfile = m_sensor.get_THRProfileX();
+                byte[] ccdProfile = m_sensor.get_CCDProfileX();
 
                 int width = 800;
                 int height = 600;
@@ -1258,7 +1280,7 @@ namespace MicroStudio
 
                 btnSaveProfile.IsEnabled = true;
 
-                m_sensor.startTimer(TimerType.TYPE_PROFILE);
+                m_sensor.startTimer(TimerType.ProfileXRecieving);
 
             }
             catch (Exception exp)
@@ -1304,6 +1326,31 @@ namespace MicroStudio
             this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(
                       () =>
                       {
+                          try
+                          {
+                              lblStreamValuesCount.Content = m_streamValuesX.Count;
+                              if (m_activeSheet != null)
+                              {
+                                  // Row 1 is the header, so value i goes to row i + 2 and
+                                  // m_streamCounter is the last row written.
+                                  int[] xValues = m_streamValuesX.getValuesA();
+                                  if (xValues.Length >= m_streamCounter)
+                                  {
+                                      for (int i = m_streamCounter - 1; i < xValues.Length; i++)
+                                      {
+                                          m_range = m_activeSheet.Range["A" + (i + 2)];
+                                          m_range.Value2 = i * m_streamMulConstant;
+                                          m_activeSheet.Range["B" + (i + 2)].Value2 = xValues[i];
+                                      }
+                                      m_streamCounter = xValues.Length + 1;
+                                      calculateExcel(m_streamCounter);
+                                  }
+                              }
+                          }
+                          catch (ArgumentException exp)
+                          {
+
+                          }
                       }));
 
         }
@@ -1346,17 +1393,17 @@ namespace MicroStudio
                             {
                                 lblStreamTooLarge.Visibility = Visibility.Visible;
                             }
-                            if (m_activeUnit == Units.UNIT_PX)
+                            if (m_activeUnit == Units.Pixels)
                             {
                                 lblStreamAvgValueX.Content = avgX.ToString("#0.0", CultureInfo.InvariantCulture);
                                 lblStreamStdValueX.Content = stdX.ToString("#0.0", CultureInfo.InvariantCulture);
                             }
-                            else if (m_activeUnit == Units.UNIT_MM)
+                            else if (m_activeUnit == Units.Milimeters)
                             {
                                 lblStreamAvgValueX.Content = (units_toMM(avgX)).numberToThreeDecimals();
                                 lblStreamStdValueX.Content = (units_toMM(stdX)).numberToThreeDecimals();
                             }
-                            else if (m_activeUnit == Units.UNIT_IN)
+                            else if (m_activeUnit == Units.Inches)
                             {
                                 lblStreamAvgValueX.Content = (units_toIN(avgX)).numberToFourDecimals();
                                 lblStreamStdValueX.Content = (units_toIN(stdX)).numberToFourDecimals();
@@ -1528,6 +1575,17 @@ namespace MicroStudio
                     m_excelStreamCreated = true;
                 }
             }
+        }
+
+        private void handleStreamSheets()
+        {
+            m_sheets = m_workbook.Worksheets;
+            m_activeSheet = (Excel.Worksheet)m_sheets.Add(After: m_sheets[m_sheets.Count]);
+            m_activeSheet.Name = "Stream " + m_sheetCounter;
+            m_sheetCounter++;
+            m_activeSheet.Range["A1"].Value2 = "Time [s]";
+            m_activeSheet.Range["B1"].Value2 = "X [px]";
+            m_streamCounter = 1;
         }
         //**************** EVENTS *****************
 
@@ -1781,17 +1839,17 @@ namespace MicroStudio
                         max = m_xmlConf.SPIX_RANGE;
                     }
 
-                    if (m_activeUnit == Units.UNIT_PX)
+                    if (m_activeUnit == Units.Pixels)
                     {
                         lblMinStreamValue.Content = min.numberToString_fixedZeros();
                         lblMaxStreamValue.Content = max.numberToString_fixedZeros();
                     }
-                    else if (m_activeUnit == Units.UNIT_MM)
+                    else if (m_activeUnit == Units.Milimeters)
                     {
                         lblMinStreamValue.Content = (units_toMM(min)).numberToThreeDecimals();
                         lblMaxStreamValue.Content = (units_toMM(max)).numberToThreeDecimals();
                     }
-                    else if (m_activeUnit == Units.UNIT_IN)
+                    else if (m_activeUnit == Units.Inches)
                     {
                         lblMinStreamValue.Content = (units_toIN(min)).numberToFourDecimals();
                         lblMaxStreamValue.Content = (units_toIN(max)).numberToFourDecimals();
@@ -2001,15 +2059,15 @@ namespace MicroStudio
 
         private void OffsetChanger_OnOffsetChange_1(double _offsetX, double _offsetY)
         {
-            if (gridOffsetChanger.ActiveUnit == Units.UNIT_PX)
+            if (gridOffsetChanger.ActiveUnit == Units.Pixels)
             {
                 m_offsetX = (int)_offsetX;
             }
-            else if (gridOffsetChanger.ActiveUnit == Units.UNIT_MM)
+            else if (gridOffsetChanger.ActiveUnit == Units.Milimeters)
             {
                 m_offsetX = units_fromMM(_offsetX);
             }
-            else if (gridOffsetChanger.ActiveUnit == Units.UNIT_IN)
+            else if (gridOffsetChanger.ActiveUnit == Units.Inches)
             {
                 m_offsetX = units_fromIN(_offsetX);
             }

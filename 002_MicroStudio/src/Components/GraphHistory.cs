@@ -136,11 +136,11 @@ namespace MicroStudio.Components
             lowLabel.Foreground = Brushes.White;
             highLabel.Foreground = Brushes.White;
 
-            if(this.m_activeUnit == Units.PX){
+            if(this.m_activeUnit == Units.Pixels){
                 lowLabel.Content = m_lowLimit.numberToString_fixedZeros()+"  px"; 
                 highLabel.Content = m_highLimit.numberToString_fixedZeros() + "  px";
             }
-            else if (this.m_activeUnit == Units.MM)
+            else if (this.m_activeUnit == Units.Milimeters)
             {
                 // SPIX_SIZE is multiplied in and the result divided by 1000. For example, limit
                 // 500 with SPIX_SIZE 14 gives 7.000 mm.
@@ -149,7 +149,7 @@ namespace MicroStudio.Components
                 lowLabel.Content = low.numberToThreeDecimals() + "  mm";
                 highLabel.Content = high.numberToThreeDecimals() + "  mm"; ;
             }
-            else if (this.m_activeUnit == Units.IN)
+            else if (this.m_activeUnit == Units.Inches)
             {
                 // Same as the millimetre value, divided by 25.4. For example, 7 mm gives 0.2756
                 // in.

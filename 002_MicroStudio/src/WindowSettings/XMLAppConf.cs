@@ -186,11 +186,11 @@ namespace MicroStudio.WindowSettings
                                 m_reader.Read();
                                 // Unrecognised text leaves the previous default unit unchanged.
                                 if (m_reader.Value == "Inch")
-                                    m_defaultUnit = Units.IN;
+                                    m_defaultUnit = Units.Inches;
                                 else if(m_reader.Value == "Milimeter")
-                                    m_defaultUnit = Units.MM;
+                                    m_defaultUnit = Units.Milimeters;
                                 else if(m_reader.Value == "Pixel")
-                                    m_defaultUnit = Units.PX;
+                                    m_defaultUnit = Units.Pixels;
                                 break;
 
                             case "STREAM_TIME":
@@ -311,11 +311,11 @@ namespace MicroStudio.WindowSettings
                     this.m_writer.WriteStartElement("DEFAULT_UNIT");
                     // If DefaultUnit matches none of these, the element is written empty and
                     // reading it back keeps the previous unit.
-                    if (this.m_defaultUnit == Units.MM)
+                    if (this.m_defaultUnit == Units.Milimeters)
                         this.m_writer.WriteString("Milimeter");
-                    else if (this.m_defaultUnit == Units.IN)
+                    else if (this.m_defaultUnit == Units.Inches)
                         this.m_writer.WriteString("Inch");
-                    else if (this.m_defaultUnit == Units.PX)
+                    else if (this.m_defaultUnit == Units.Pixels)
                         this.m_writer.WriteString("Pixel");
                     this.m_writer.WriteEndElement();
                     this.m_writer.WriteString(Environment.NewLine);
