@@ -68,7 +68,7 @@ namespace SensorStandIn
                     clientThread.Start();
                 }
             }
-            catch (SocketException)
+            catch (Exception)
             {
                 // Stopped
             }
