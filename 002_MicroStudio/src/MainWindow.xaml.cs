@@ -413,8 +413,7 @@ namespace MicroStudio
             m_activeUnit = m_xmlAppConf.DefaultUnit;
             gridOffsetChanger.OffsetX = m_xmlAppConf.OffsetX;
             gridOffsetChanger.requestApply();
-            // The stored offset is parsed as a whole pixel count. A value saved in mm or in with
-            // decimals makes this throw at startup.
+            // The stored offset is the whole pixel count that OffsetChanger_OnOffsetChange_1 writes.
             m_offsetX = Int32.Parse(m_xmlAppConf.OffsetX);
 
             tbStreamSampRate.Text = m_xmlAppConf.SamplingRate.ToString();
@@ -614,8 +613,7 @@ namespace MicroStudio
         // **** EVENTS
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            // Index 0 is the Live Measure tab and index 3 is EEPROM, not Sensor, so C/E only
-            // connect while on the EEPROM tab.
+            // Index 0 is the Live Measure tab and index 4 is the Sensor tab, where C and E connect.
             if (tabControlMain.SelectedIndex == 0)
             {
                 if (e.Key == Key.Add)
@@ -648,7 +646,7 @@ namespace MicroStudio
                 }
             }
 
-            else if (tabControlMain.SelectedIndex == 3)
+            else if (tabControlMain.SelectedIndex == 4)
             {
                 if (e.Key == Key.C)
                 {
@@ -1256,8 +1254,7 @@ namespace MicroStudio
 
                 using (FileStream fs = new FileStream(strImgPath, System.IO.FileMode.Create))
                 {
-                    // A BMP encoder is used even though the file is given a .jpg extension.
-                    BmpBitmapEncoder jpgEncoder = new BmpBitmapEncoder();
+                    JpegBitmapEncoder jpgEncoder = new JpegBitmapEncoder();
                     jpgEncoder.Frames.Add(BitmapFrame.Create(rtb));
                     jpgEncoder.Save(fs);
                 }
@@ -2072,7 +2069,7 @@ namespace MicroStudio
                 m_offsetX = units_fromIN(_offsetX);
             }
 
-            m_xmlAppConf.OffsetX = _offsetX.ToString();
+            m_xmlAppConf.OffsetX = m_offsetX.ToString();
             m_xmlAppConf.writeXML();
         }
 

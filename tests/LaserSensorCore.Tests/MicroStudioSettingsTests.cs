@@ -86,6 +86,19 @@ namespace LaserSensorCore.Tests
 
             Assert.Equal(new[] { 11, 21 }, values.getValuesA());
         }
+
+        [Fact]
+        public void AveragesAtAFactorThatIsNotWholeEqualTheMeanOfTheReadings()
+        {
+            // 300 Hz of 2500: a factor of 8.33, so 8 readings are averaged.
+            StreamValues values = new StreamValues(true, 2500 / 300.0);
+            for (int i = 0; i < 16; i++)
+            {
+                values.addValue(1000 + (i / 8) * 100);
+            }
+
+            Assert.Equal(new[] { 1000, 1100 }, values.getValuesA());
+        }
     }
 
     public class MeasuredValuesTests

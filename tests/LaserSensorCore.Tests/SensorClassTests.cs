@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -83,7 +84,7 @@ namespace LaserSensorCore.Tests
         }
 
         [Fact]
-        public void TheDataTimerDeliversReadings()
+        public void TheDataTimerDeliversEachReadingOnce()
         {
             List<SensorDataFormat> received = new List<SensorDataFormat>();
             m_sensor.OnMeasuredDataRecieve += _data => { lock (received) { received.Add(_data); } };
@@ -98,6 +99,7 @@ namespace LaserSensorCore.Tests
                 {
                     assertTargetReading(data, m_xmlConf);
                 }
+                Assert.Equal(received.Count, received.Distinct().Count());
             }
         }
 

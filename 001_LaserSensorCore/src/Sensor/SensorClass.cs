@@ -178,10 +178,9 @@ namespace LaserSensorCore.Sensor
                         {
                            
 
-                                // get_1Data already raises OnMeasuredDataRecieve itself, so every
-                                // tick fires the event twice. The same happens for the profile
-                                // events below.
-                                OnMeasuredDataRecieve(get_1Data());
+                                // get_1Data raises OnMeasuredDataRecieve itself, as the profile
+                                // getters below raise OnProfileRecieve.
+                                get_1Data();
                            
                         }
                     }
@@ -189,14 +188,14 @@ namespace LaserSensorCore.Sensor
                     {
                         if (OnProfileRecieve != null)
                         {
-                            OnProfileRecieve(get_CCDProfileX());
+                            get_CCDProfileX();
                         }
                     }
                     else if (m_activeTimerType == TimerType.ProfileYRecieving)
                     {
                         if (OnProfileRecieve != null)
                         {
-                            OnProfileRecieve(get_CCDProfileY());
+                            get_CCDProfileY();
                         }
                     }
                 }

@@ -60,7 +60,7 @@ namespace MicroStudio.WindowSettings
 
                     // The sum is integer and the result truncates toward zero. For example, 10, 11
                     // and 11 with a size of 3 give 10. m_values grows without bound.
-                    m_values.Enqueue((int)(sum / m_averageSize));
+                    m_values.Enqueue(sum / m_avgArray.Count);
                     m_avgArray.Clear();
                 }
 
