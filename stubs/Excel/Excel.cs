@@ -104,11 +104,12 @@ namespace Microsoft.Office.Interop.Excel
                 {
                     m_cells = new Dictionary<string, Range>();
                 }
+                string key = _address.ToUpperInvariant();
                 Range cell;
-                if (!m_cells.TryGetValue(_address.ToUpperInvariant(), out cell))
+                if (!m_cells.TryGetValue(key, out cell))
                 {
                     cell = new Range();
-                    m_cells[_address.ToUpperInvariant()] = cell;
+                    m_cells[key] = cell;
                 }
                 return cell;
             }
