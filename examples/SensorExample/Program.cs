@@ -38,7 +38,18 @@ namespace SensorExample
             }
 
             SensorClass sensor = new SensorClass(conData);
-            if (!sensor.Connect(xmlConf.SIGNAL_READ))
+            bool connected;
+            try
+            {
+                connected = sensor.Connect(xmlConf.SIGNAL_READ);
+            }
+            catch (Exception)
+            {
+                // With SIGNAL_READ, Connect sends the unlock even when the connection failed, and
+                // the unlock then throws.
+                connected = false;
+            }
+            if (!connected)
             {
                 Console.Error.WriteLine("No connection to " + _args[0]);
                 return 1;
