@@ -206,6 +206,10 @@ namespace MicroStudio
 
                 gridStreamValues.Children.Add(l);
             }
+
+            // OFFSET_X holds pixels; once the sensor XML gives SPIX_SIZE, the offset box shows it
+            // in the saved unit, as after a unit change.
+            afterUnitChange();
         }
 
         //**************** EVENTS ***************
