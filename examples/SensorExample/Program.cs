@@ -45,8 +45,7 @@ namespace SensorExample
             }
             catch (Exception)
             {
-                // With SIGNAL_READ, Connect sends the unlock even when the connection failed, and
-                // the unlock then throws.
+                // With SIGNAL_READ, Connect throws when the sensor does not answer the unlock.
                 connected = false;
             }
             if (!connected)

@@ -162,7 +162,8 @@ namespace LaserSensorCore.Tests
             silent.Start();
             SensorClass sensor = new SensorClass(new ConnectionData(ConnectionType.Type_LAN, IPAddress.Loopback, ((IPEndPoint)silent.LocalEndpoint).Port));
             int timeouts = 0;
-            sensor.OnTimeoutError += () => timeouts++;
+            // As MainWindow's handler does, the listener stops the timer at once.
+            sensor.OnTimeoutError += () => { timeouts++; sensor.stopTimer(); };
 
             Assert.True(sensor.Connect(false));
             Exception error = Assert.Throws<Exception>(() => sensor.get_1Data());
@@ -171,6 +172,28 @@ namespace LaserSensorCore.Tests
             Assert.Equal(1, timeouts);
             sensor.Disconnect();
             silent.Stop();
+        }
+
+        [Fact]
+        public void ACallAfterAFailedOneGoesAheadWithoutATimeout()
+        {
+            TcpListener peer = new TcpListener(IPAddress.Loopback, 0);
+            peer.Start();
+            SensorClass sensor = new SensorClass(new ConnectionData(ConnectionType.Type_LAN, IPAddress.Loopback, ((IPEndPoint)peer.LocalEndpoint).Port));
+            int timeouts = 0;
+            sensor.OnTimeoutError += () => timeouts++;
+            Assert.True(sensor.Connect(false));
+
+            // The peer drops the connection, as a sensor does when it is switched off.
+            Socket accepted = peer.AcceptSocket();
+            accepted.LingerState = new LingerOption(true, 0);
+            accepted.Close();
+            Thread.Sleep(100);
+
+            Assert.Throws<Exception>(() => sensor.get_1Data());
+            Assert.Throws<Exception>(() => sensor.get_FWVersion());
+            Assert.Equal(0, timeouts);
+            peer.Stop();
         }
 
         [Fact]

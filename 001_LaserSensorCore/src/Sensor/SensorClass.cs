@@ -9,8 +9,8 @@ namespace LaserSensorCore.Sensor
 {
     /// <summary>
     /// Sensor command layer over one connection. Calls are kept apart by the busyStatus flag, which
-    /// is a plain bool without locking. The timer callback and callers on other threads can
-    /// therefore both pass waitForNotBusy at the same moment.
+    /// waitForNotBusy tests and sets in one step, so the timer callback and callers on other
+    /// threads cannot both pass it at the same moment.
     /// </summary>
     public class SensorClass
     {
@@ -102,16 +102,16 @@ namespace LaserSensorCore.Sensor
         }
 
         /// <summary>
-        /// Waits until busyStatus clears. After more than TIMEOUT_DELAY whole seconds it stops
-        /// polling, clears the flag by force and reports a timeout, which lets the waiting call go
-        /// ahead even if the other call is still running.
+        /// Waits until busyStatus clears and sets it again for the caller. After more than
+        /// TIMEOUT_DELAY whole seconds it stops polling, clears the flag by force and reports a
+        /// timeout, which lets the waiting call go ahead even if the other call is still running.
         /// </summary>
         private void waitForNotBusy()
         {
             try
             {
                 DateTime timeBefore = DateTime.Now;
-                while (busyStatus)
+                while (Interlocked.CompareExchange(ref busyStatus, true, false))
                 {
                     DateTime timeNow = DateTime.Now;
                     if ((timeNow - timeBefore).Seconds > TIMEOUT_DELAY)
@@ -156,6 +156,9 @@ namespace LaserSensorCore.Sensor
 
         void m_con_TimeoutError(object sender, EventArgs e)
         {
+            // The command that timed out has failed, so its busyStatus is cleared before the
+            // listeners hear of it; a listener that stops the timer then does not wait for it.
+            busyStatus = false;
             if (OnTimeoutError != null)
             {
                 OnTimeoutError();
@@ -236,19 +239,20 @@ namespace LaserSensorCore.Sensor
         public void stopTimer()
         {
             // Waits for the request in progress so the timer does not stop halfway through a
-            // command.
+            // command, and clears the flag that the wait has set.
             waitForNotBusy();
             m_mainTimer.Stop();
+            busyStatus = false;
         }
 
         /// <summary>
-        /// The unlock is sent even when the connection failed, and its exception then comes out of
-        /// Connect.
+        /// The unlock is sent only when the connection succeeded. If the sensor does not answer it,
+        /// its exception comes out of Connect.
         /// </summary>
         public bool Connect(bool _unlockEnabled)
         {
             bool result = m_con.Connect();
-            if (_unlockEnabled)
+            if (result && _unlockEnabled)
             {
                 set_UnlockSensor();
             }
@@ -263,8 +267,8 @@ namespace LaserSensorCore.Sensor
         bool busyStatus = false;
 
         /// <summary>
-        /// If ExecuteCommand throws, busyStatus stays true until waitForNotBusy forces it clear
-        /// after the timeout. The same holds for every busy-guarded method below.
+        /// If ExecuteCommand throws, the catch clears busyStatus before passing the error on. The
+        /// same holds for every busy-guarded method below.
         /// </summary>
         public SensorDataFormat get_1Data()
         {
@@ -283,6 +287,7 @@ namespace LaserSensorCore.Sensor
             }
             catch (Exception trough)
             {
+                busyStatus = false;
                 throw new Exception("Error getting data from sensor " + trough.Message);
             }
         }
@@ -327,6 +332,7 @@ namespace LaserSensorCore.Sensor
             }
             catch (Exception trough)
             {
+                busyStatus = false;
                 throw new Exception("Error unlocking sensor " + trough.Message);
             }
         }
@@ -348,6 +354,7 @@ namespace LaserSensorCore.Sensor
             }
             catch (Exception trough)
             {
+                busyStatus = false;
                 throw new Exception("Error getting CCD profile " + trough.Message);
             }
         }
@@ -368,6 +375,7 @@ namespace LaserSensorCore.Sensor
             }
             catch (Exception trough)
             {
+                busyStatus = false;
                 throw new Exception("Error getting CCD profile " + trough.Message);
             }
         }
@@ -385,6 +393,7 @@ namespace LaserSensorCore.Sensor
             }
             catch (Exception trough)
             {
+                busyStatus = false;
                 throw new Exception("Error getting THR profile " + trough.Message);
             }
         }
@@ -401,6 +410,7 @@ namespace LaserSensorCore.Sensor
             }
             catch (Exception trough)
             {
+                busyStatus = false;
                 throw new Exception("Error getting THR profile " + trough.Message);
             }
         }
@@ -499,6 +509,7 @@ namespace LaserSensorCore.Sensor
             }
             catch (Exception trough)
             {
+                busyStatus = false;
                 throw new Exception("Error setting mode " + trough.Message);
             }
         }
@@ -523,6 +534,7 @@ namespace LaserSensorCore.Sensor
             }
             catch (Exception trough)
             {
+                busyStatus = false;
                 throw new Exception("Error getting FW version " + trough.Message);
             }
         }
@@ -553,6 +565,7 @@ namespace LaserSensorCore.Sensor
             }
             catch (Exception trough)
             {
+                busyStatus = false;
                 throw new Exception("Error getting EEPROM " + trough.Message);
             }
         }
@@ -581,6 +594,7 @@ namespace LaserSensorCore.Sensor
             }
             catch (Exception trough)
             {
+                busyStatus = false;
                 throw new Exception("Error setting EEPROM " + trough.Message);
             }
 
