@@ -47,15 +47,15 @@ namespace LaserSensorCore.Connections
         }
 
         /// <summary>
-        /// Passes the TCP port to Ping.Send, which reads it as a timeout in milliseconds. Any
-        /// exception counts as unreachable.
+        /// Sends a single ping that waits up to PING_DELAY milliseconds. Any exception counts as
+        /// unreachable.
         /// </summary>
         public bool testConnection()
         {
                 try
                 {
-                    Ping pingSender = new Ping();
-                    PingReply pingReply = pingSender.Send(m_ipAddress, m_port);
+                    using Ping pingSender = new Ping();
+                    PingReply pingReply = pingSender.Send(m_ipAddress, PING_DELAY);
                             
                     if (pingReply.Status == System.Net.NetworkInformation.IPStatus.Success)
                     {
@@ -119,7 +119,7 @@ namespace LaserSensorCore.Connections
         {
             try
             {
-                Ping pingSender = new Ping();
+                using Ping pingSender = new Ping();
                 PingReply pingReply = pingSender.Send(m_ipAddress, PING_DELAY);
 
                 if (pingReply.Status == System.Net.NetworkInformation.IPStatus.Success)
