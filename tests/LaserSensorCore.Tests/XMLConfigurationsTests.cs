@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using LaserSensorCore.Sensor;
 using Xunit;
@@ -31,32 +32,32 @@ namespace LaserSensorCore.Tests
         }
 
         [Fact]
-        public void AValueThatFailsToParseKeepsWhatWasReadBeforeIt()
+        public void AValueThatFailsToParseOrAMissingFileThrowsNamingTheFile()
         {
             string file = Path.GetTempFileName();
             File.WriteAllText(file,
                 "<SENSOR><DATA_BYTES>4</DATA_BYTES><MODE ShortName=\"A\" LongName=\"A\" Number=\"0\"/>" +
-                "<SPIX_RANGE>many</SPIX_RANGE><BAUD_RATE>9600</BAUD_RATE><MODE ShortName=\"B\" LongName=\"B\" Number=\"1\"/></SENSOR>");
+                "<SPIX_RANGE>many</SPIX_RANGE><BAUD_RATE>9600</BAUD_RATE></SENSOR>");
+
+            Exception badValue = Assert.ThrowsAny<Exception>(() => new XMLConfigurations(file));
+            File.Delete(file);
+            Exception missing = Assert.ThrowsAny<Exception>(() => new XMLConfigurations("no-such-file.xml"));
+
+            Assert.Contains(file, badValue.Message);
+            Assert.Contains("no-such-file.xml", missing.Message);
+        }
+
+        [Fact]
+        public void NoModesOrSensorsGiveEmptyLists()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<SENSOR><DATA_BYTES>3</DATA_BYTES></SENSOR>");
 
             XMLConfigurations conf = new XMLConfigurations(file);
             File.Delete(file);
 
-            Assert.Equal(4, conf.DATA_BYTES);
-            Assert.Equal("A", conf.MODE_LIST_string);
-            Assert.Equal(0, conf.SPIX_RANGE);
-            Assert.Equal(115200, conf.BAUD_RATE);
-            Assert.Null(conf.EEPROM_PAR_string);
-        }
-
-        [Fact]
-        public void AMissingFileLeavesTheListsNull()
-        {
-            XMLConfigurations conf = new XMLConfigurations("no-such-file.xml");
-
-            Assert.Null(conf.Modes);
-            Assert.Null(conf.SENSOR_LIST);
-            Assert.Null(conf.EEPROM_PARS);
-            Assert.Null(conf.SIGNAL);
+            Assert.Equal("", conf.MODE_LIST_string);
+            Assert.Equal("", conf.SENSOR_LIST_string);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace LaserSensorCore.Sensor
         private double m_pixelSize; //The pixel size (UM)
         private int m_pixelRange; //How many pixels are avaialbe from 0
         /// <summary>
-        /// Stays at 115200 whenever the file has no BAUD_RATE element or reading stops before it.
+        /// Stays at 115200 whenever the file has no BAUD_RATE element.
         /// </summary>
         private int m_baudRate = 115200; //What is the default baud rate of the system
         private Signal m_signal; //The signal of the current mode (assumed to
@@ -34,10 +34,9 @@ namespace LaserSensorCore.Sensor
         /// <param name="_xmlFile">The XML configuration file to read</param>
         public XMLConfigurations(string _xmlFile)
         {
-            // Everything is parsed inside this try, so the first bad value or missing attribute
-            // ends the read there. Values read before it are kept, and later ones keep their
-            // defaults. If the file cannot be opened at all, the reader throws before the lists
-            // below are created, so they stay null.
+            // Everything is parsed inside this try, so the first bad value or missing attribute,
+            // or a file that cannot be opened, ends the read there with an exception that names
+            // the file. The reader is closed either way.
             try{
                 m_reader = new XmlTextReader(_xmlFile);
                 m_reader.MoveToContent(); //Opens the file, up to the root element
@@ -156,9 +155,16 @@ namespace LaserSensorCore.Sensor
                         }
                     }
                 }
-            } catch (Exception)
+            } catch (Exception exp)
             {
-               // It will be ok just dont read anything.
+                throw new Exception("Error reading " + _xmlFile + " " + exp.Message);
+            }
+            finally
+            {
+                if (m_reader != null)
+                {
+                    m_reader.Close();
+                }
             }
         }
 
@@ -231,15 +237,14 @@ namespace LaserSensorCore.Sensor
             get
             {
                 // Short names are joined by three spaces, with none after the last. For example,
-                // modes "A", "B" and "C" give "A   B   C". With no modes, the index Count - 1 is
-                // -1 and the indexer throws.
+                // modes "A", "B" and "C" give "A   B   C". With no modes, the string is empty.
                 string str = "";
                 //This covers if there is only one item
                 if (m_modes.Count == 1)
                 {
                     str += m_modes[0].ShortName;
                 }
-                else //this covers multiple items
+                else if (m_modes.Count > 1) //this covers multiple items
                 {
                     //This covers the first  set of items
                     for (int i = 0; i < (this.m_modes.Count-1); i++)
@@ -261,14 +266,14 @@ namespace LaserSensorCore.Sensor
             get
             {
                 // Uses the same three-space join as MODE_LIST_string. For example, "S1" and "S2"
-                // give "S1   S2".
+                // give "S1   S2", and no sensors give an empty string.
                 string str = "";
                 //This covers if there is only one item
                 if (m_sensorList.Count == 1)
                 {
                     str += m_sensorList[0];
                 }
-                else //this covers multiple items
+                else if (m_sensorList.Count > 1) //this covers multiple items
                 {
                     //This covers the first  set of items
                     for (int i = 0; i < (this.m_sensorList.Count - 1); i++)
