@@ -24,9 +24,10 @@ namespace LaserSensorCore.Tests
         }
 
         [Fact]
-        public void TextAbove0x7FFFIsRefused()
+        public void TextTakesTheWhole16BitRangeAndRefusesMore()
         {
-            Assert.Throws<OverflowException>(() => new EEPROMAddress("0x8000"));
+            Assert.Equal(0x80, new EEPROMAddress("0x8000").HighByte);
+            Assert.Throws<OverflowException>(() => new EEPROMAddress("0x10000"));
         }
     }
 }

@@ -85,9 +85,8 @@ namespace LaserSensorCore.Components
             else if (m_ePar.Size == 2)
             {
                 value = new byte[2];
-                // Parsing as Int16 limits input to -32768..32767, so values above 32767 are
-                // rejected although two bytes could hold them.
-                int tmp = Int16.Parse(tbMain.Text);
+                // Parsing as UInt16 takes the whole range that processInput shows, 0..65535.
+                int tmp = UInt16.Parse(tbMain.Text);
                 // High byte first, the reverse of processInput: 300 gives {1, 44}.
                 value[0] = (Byte)(tmp / 256);
                 value[1] = (Byte)(tmp % 256);
@@ -121,7 +120,7 @@ namespace LaserSensorCore.Components
             {
                 try
                 {
-                    Int16.Parse(tbMain.Text);
+                    UInt16.Parse(tbMain.Text);
                     correct = true;
                 }
                 catch (Exception) { correct = false; }

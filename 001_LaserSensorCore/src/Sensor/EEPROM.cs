@@ -38,12 +38,12 @@ namespace LaserSensorCore.Sensor
         }
 
         /// <summary>
-        /// Convert.ToInt16 accepts a "0x" prefix. Values above 0x7FFF become negative and then make
-        /// Convert.ToByte throw, so only 0x0000 to 0x7FFF work here.
+        /// Convert.ToUInt16 accepts a "0x" prefix and the whole range 0x0000 to 0xFFFF; a larger
+        /// value throws.
         /// </summary>
         public EEPROMAddress(string _hexAddress)
         {
-            int address = Convert.ToInt16(_hexAddress, 16);
+            int address = Convert.ToUInt16(_hexAddress, 16);
             m_hexAddress = _hexAddress;
             // Example: "0x12C" is 300, so the low byte is 44 (0x2C) and the high byte is 1.
             m_lowByte = Convert.ToByte(address%256);
