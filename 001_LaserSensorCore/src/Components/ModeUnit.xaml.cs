@@ -48,7 +48,7 @@ namespace LaserSensorCore.Components
 
         /// <summary>
         /// Both the grid and the label raise the click; with preview events the grid handler runs
-        /// first, then the label's, so one click may notify twice.
+        /// first and marks the event handled, so the label's handler does not notify a second time.
         /// </summary>
         private void Grid_PreviewMouseLeftButtonDown_1(object sender, MouseButtonEventArgs e)
         {
@@ -56,6 +56,7 @@ namespace LaserSensorCore.Components
             {
                 onModeUnitClick(m_mode);
             }
+            e.Handled = true;
         }
 
         private void lblModeName_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
