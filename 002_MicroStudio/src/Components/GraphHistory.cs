@@ -208,7 +208,9 @@ namespace MicroStudio.Components
             double min = m_lowLimit - ((m_highLimit - m_lowLimit) / 2);
             if(min < 0)
                 min= min = 0;
-            // If max equals min this divides by zero, and the positions become infinite or NaN.
+            // Equal limits leave no range to divide by, so the view is one unit high instead.
+            if(max == min)
+                max = min + 1;
             double multiplicator = this.Height / (max - min);
             // Canvas Y grows downward, so values are flipped: a value equal to min sits at Y =
             // HEIGHT.
