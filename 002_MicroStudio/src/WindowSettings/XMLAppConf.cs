@@ -122,20 +122,17 @@ namespace MicroStudio.WindowSettings
                         switch (this.m_reader.Name)
                         {
                             case "DEFAULT_IP":
-                                // This moves to the element's text node. An empty element yields
-                                // the next node's value instead.
-                                m_reader.Read();
-                                this.m_defaultIP = this.m_reader.Value;
+                                // This reads the element's text, and an empty element gives "".
+                                this.m_defaultIP = this.m_reader.ReadString();
                                 break;
                             case "DEFAULT_COM":
-                                m_reader.Read();
-                                this.m_defaultCom = this.m_reader.Value;
+                                this.m_defaultCom = this.m_reader.ReadString();
                                 break;
                             case "MAIN_TIMER":
                                 m_reader.Read();
                                 // Int32.Parse throws on bad text. The outer catch then stops
-                                // reading, so later elements keep their defaults, and the reader
-                                // is never closed.
+                                // reading and closes the reader, so later elements keep their
+                                // defaults.
                                 this.m_mainTimerValue = Int32.Parse(m_reader.Value);
                                 break;
                             case "PROFILE_TIMER":
@@ -203,13 +200,14 @@ namespace MicroStudio.WindowSettings
                     }
                 }
                 
-                // The reader is closed only on success, so an exception leaves the file handle
-                // open until finalization.
                 this.m_reader.Close();
             }
             catch (Exception)
             {
-                
+                if (this.m_reader != null)
+                {
+                    this.m_reader.Close();
+                }
             }
         }
 
@@ -228,8 +226,7 @@ namespace MicroStudio.WindowSettings
                 {
                     //DEFAULT IP
                     this.m_writer.WriteStartElement("DEFAULT_IP");
-                    // A null string writes an empty element, which reads back as the next node's
-                    // value.
+                    // A null string writes an empty element, which reads back as "".
                     this.m_writer.WriteString(this.m_defaultIP);
                     this.m_writer.WriteEndElement();
                     this.m_writer.WriteString(Environment.NewLine);
