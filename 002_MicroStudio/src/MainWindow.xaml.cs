@@ -110,7 +110,7 @@ namespace MicroStudio
         private int m_streamOmmit = 1;
         private int m_streamOmmitCount = 1;
         private int m_sheetCounter = 1;
-        private bool m_processingDone = false;
+        private volatile bool m_processingDone = false;
         private bool m_streamActiveInput = false;
         private double m_streamMulConstant;
         private int m_streamTimeMax;
@@ -294,12 +294,11 @@ namespace MicroStudio
                 () =>
                 {
                     TimeoutWindow tw = new TimeoutWindow();
-                    // The reference is dropped before the cleanup call, so
-                    // disconnectedSensorDefaults skips stopTimer/Disconnect on the sensor that
-                    // timed out.
-                    m_sensor = null;
 
+                    // The sensor that timed out is stopped and disconnected first; the reference
+                    // is dropped after it, even when the cleanup fails.
                     disconnectedSensorDefaults();
+                    m_sensor = null;
 
                     if(tabControlMain.SelectedValue != tabItemSensor)
                     {
@@ -574,7 +573,7 @@ namespace MicroStudio
                     lblStreamUnit.Content = "px";
                 }
 
-                else if (tabControlMain.SelectedValue == tabItemSensor)
+                if (tabControlMain.SelectedValue == tabItemSensor)
                 {
                     if (m_sensor != null)
                     {
@@ -959,8 +958,11 @@ namespace MicroStudio
                 double val = value;
                 avg_value += val;
             }
-            // An empty history gives NaN for the average. The limits then fall through to the
-            // clamps with NaN comparisons and turn into undefined int casts.
+            // An empty history has no average to centre on, so the limits stay as they are.
+            if (m_values.ValueField.Count == 0)
+            {
+                return;
+            }
             avg_value = avg_value / m_values.ValueField.Count;
 
             max = avg_value + suplPix;
@@ -1008,6 +1010,10 @@ namespace MicroStudio
             {
                 val = value;
                 avg_value += val;
+            }
+            if (m_values.ValueField.Count == 0)
+            {
+                return;
             }
             avg_value = avg_value / m_values.ValueField.Count;
 
@@ -1222,6 +1228,7 @@ namespace MicroStudio
         //PROFILE WRITE TAB
         private void btnSaveProfile_Click(object sender, RoutedEventArgs e)
         {
+            btnSaveProfile.Foreground = Brushes.White;
             try
             {
                 m_sensor.stopTimer();
@@ -1286,7 +1293,14 @@ namespace MicroStudio
             }
             catch (Exception exp)
             {
-
+                // A failed save turns the button red and leaves it usable; the profile timer
+                // starts again unless the sensor was disconnected.
+                btnSaveProfile.Foreground = Brushes.Red;
+                btnSaveProfile.IsEnabled = true;
+                if (m_sensor != null)
+                {
+                    m_sensor.startTimer(TimerType.ProfileXRecieving);
+                }
             }
         }
 
@@ -1462,7 +1476,9 @@ namespace MicroStudio
             byte[] readMeasureData = new byte[m_xmlConf.DATA_BYTES];
             while (m_StreamActive)
             {
-                while (m_sensor.BytesAvailable < m_xmlConf.DATA_BYTES) ;
+                // Until a whole record is buffered the loop goes round again, so a stop is seen
+                // even when the sensor sends nothing more.
+                if (m_sensor.BytesAvailable < m_xmlConf.DATA_BYTES) continue;
 
                 readMeasureData = m_sensor.get1StreamData();
 
@@ -1509,7 +1525,7 @@ namespace MicroStudio
                         // frames are read off so the next start begins on a clean frame boundary.
                         if (m_xData == 0)
                         {
-                            while (m_sensor.BytesAvailable >= 5)
+                            while (m_sensor.BytesAvailable >= m_xmlConf.DATA_BYTES)
                             {
                                 readMeasureData = m_sensor.get1StreamData();
                             }
@@ -1535,7 +1551,7 @@ namespace MicroStudio
             // the final drain.
             Thread.Sleep(100);
 
-            while (m_sensor.BytesAvailable >= 5)
+            while (m_sensor.BytesAvailable >= m_xmlConf.DATA_BYTES)
             {
                 readMeasureData = m_sensor.get1StreamData();
             }
@@ -1735,9 +1751,8 @@ namespace MicroStudio
             stream_refreshValues();
             stream_refreshExcel();
 
-            // Setting done to true just before the wait makes the spin below fall through at once.
-            // The worker's own completion flag is not waited for here.
-            m_processingDone = true;
+            // The spin below waits until the worker has drained the stream and set done; when the
+            // worker itself called this stop, it set done before the call.
             m_StreamActive = false;
             // Cleared so that the next Excel creation does not write into the sheet from the
             // previous run.
@@ -1931,7 +1946,12 @@ namespace MicroStudio
         {
             if (e.Key == Key.Return)
             {
-                int sampleRate = Int32.Parse(tbStreamSampRate.Text);
+                int sampleRate;
+                // Text that is not a whole number stays as typed; Start then marks it red.
+                if (!Int32.TryParse(tbStreamSampRate.Text, out sampleRate))
+                {
+                    return;
+                }
                 if (sampleRate > SAMPLE_RATE)
                 {
                     sampleRate = SAMPLE_RATE;
@@ -1951,7 +1971,11 @@ namespace MicroStudio
 
         private void tbStreamSampRate_LostFocus(object sender, RoutedEventArgs e)
         {
-            int sampleRate = Int32.Parse(tbStreamSampRate.Text);
+            int sampleRate;
+            if (!Int32.TryParse(tbStreamSampRate.Text, out sampleRate))
+            {
+                return;
+            }
             if (sampleRate > SAMPLE_RATE)
             {
                 sampleRate = SAMPLE_RATE;
@@ -2024,7 +2048,8 @@ namespace MicroStudio
                 }
                 catch (Exception e)
                 {
-
+                    // A connection that failed partway is stopped and the Sensor tab reset.
+                    disconnectedSensorDefaults();
                 }
             }
             else
@@ -2049,6 +2074,7 @@ namespace MicroStudio
                 }
                 catch (Exception ex)
                 {
+                    disconnectedSensorDefaults();
                     ethernetConnector.TextBoxBrush = WindowSettings.MicroStudioBrushes.errorBrush;
                 }
             }
