@@ -19,7 +19,7 @@ namespace SensorExample
                 Console.Error.WriteLine("Usage: SensorExample <IP address | serial port path> [sensor XML]");
                 return 2;
             }
-            string xmlFile = "002_MicroStudio/XML/Default.xml";
+            string xmlFile = "MicroStudio/XML/Default.xml";
             if (_args.Length > 1)
             {
                 xmlFile = _args[1];

@@ -1,5 +1,5 @@
 // Starts the sensor stand-in (see SimulatedSensor.cs).
-// Usage: SensorStandIn [port] [sensor XML]; by default port 1024 and 002_MicroStudio/XML/Default.xml.
+// Usage: SensorStandIn [port] [sensor XML]; by default port 1024 and MicroStudio/XML/Default.xml.
 using System;
 using System.Threading;
 using LaserSensorCore.Sensor;
@@ -11,7 +11,7 @@ namespace SensorStandIn
         static int Main(string[] _args)
         {
             int port = 1024;
-            string xmlFile = "002_MicroStudio/XML/Default.xml";
+            string xmlFile = "MicroStudio/XML/Default.xml";
             if (_args.Length > 0)
             {
                 port = Int32.Parse(_args[0]);
