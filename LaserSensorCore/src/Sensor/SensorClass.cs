@@ -277,7 +277,7 @@ namespace LaserSensorCore.Sensor
                 waitForNotBusy();
                 busyStatus = true;
                 
-                SensorDataFormat result = new SensorDataFormat( m_con.ExecuteCommand(0x10, null, DataLength));
+                SensorDataFormat result = new SensorDataFormat( m_con.ExecuteCommand((byte)CommandProtocol.Get_1Data, null, DataLength));
                 busyStatus = false;
                 if (OnMeasuredDataRecieve != null)
                 {
@@ -285,10 +285,10 @@ namespace LaserSensorCore.Sensor
                 }
                 return result;
             }
-            catch (Exception trough)
+            catch (Exception exp)
             {
                 busyStatus = false;
-                throw new Exception("Error getting data from sensor " + trough.Message);
+                throw new Exception("Error getting data from sensor " + exp.Message);
             }
         }
 
@@ -303,12 +303,12 @@ namespace LaserSensorCore.Sensor
         }
         public void StartStream()
         {
-            m_con.ExecuteCommand(0x21, null, 0);
+            m_con.ExecuteCommand((byte)CommandProtocol.Stream_Start, null, 0);
         }
 
         public void StopStream()
         {
-            m_con.ExecuteCommand(0x20, null, 0);
+            m_con.ExecuteCommand((byte)CommandProtocol.Stream_Stop, null, 0);
         }
 
         /// <summary>
@@ -330,10 +330,10 @@ namespace LaserSensorCore.Sensor
                 busyStatus = false;
                 return result;
             }
-            catch (Exception trough)
+            catch (Exception exp)
             {
                 busyStatus = false;
-                throw new Exception("Error unlocking sensor " + trough.Message);
+                throw new Exception("Error unlocking sensor " + exp.Message);
             }
         }
 
@@ -344,7 +344,7 @@ namespace LaserSensorCore.Sensor
                 waitForNotBusy();
                 busyStatus = true;
 
-                byte[] result = m_con.ExecuteCommand(0xD0, null, m_signalLength);
+                byte[] result = m_con.ExecuteCommand((byte)CommandProtocol.Get_CCDProfileX, null, m_signalLength);
                 busyStatus = false;
                 if (OnProfileRecieve != null)
                 {
@@ -352,10 +352,10 @@ namespace LaserSensorCore.Sensor
                 }
                 return result;
             }
-            catch (Exception trough)
+            catch (Exception exp)
             {
                 busyStatus = false;
-                throw new Exception("Error getting CCD profile " + trough.Message);
+                throw new Exception("Error getting CCD profile " + exp.Message);
             }
         }
         public byte[] get_CCDProfileY()
@@ -365,7 +365,7 @@ namespace LaserSensorCore.Sensor
                 waitForNotBusy();
                 busyStatus = true;
 
-                byte[] result = m_con.ExecuteCommand(0xD2, null, m_signalLength);
+                byte[] result = m_con.ExecuteCommand((byte)CommandProtocol.Get_CCDProfileY, null, m_signalLength);
                 busyStatus = false;
                 if (OnProfileRecieve != null)
                 {
@@ -373,10 +373,10 @@ namespace LaserSensorCore.Sensor
                 }
                 return result;
             }
-            catch (Exception trough)
+            catch (Exception exp)
             {
                 busyStatus = false;
-                throw new Exception("Error getting CCD profile " + trough.Message);
+                throw new Exception("Error getting CCD profile " + exp.Message);
             }
         }
 
@@ -387,14 +387,14 @@ namespace LaserSensorCore.Sensor
                 waitForNotBusy();
                 busyStatus = true;
 
-                byte[] result = m_con.ExecuteCommand(0xD1, null, m_signalLength);
+                byte[] result = m_con.ExecuteCommand((byte)CommandProtocol.Get_THRProfileX, null, m_signalLength);
                 busyStatus = false;
                 return result;
             }
-            catch (Exception trough)
+            catch (Exception exp)
             {
                 busyStatus = false;
-                throw new Exception("Error getting THR profile " + trough.Message);
+                throw new Exception("Error getting THR profile " + exp.Message);
             }
         }
         public byte[] get_THRProfileY()
@@ -404,14 +404,14 @@ namespace LaserSensorCore.Sensor
                 waitForNotBusy();
                 busyStatus = true;
 
-                byte[] result = m_con.ExecuteCommand(0xD3, null, m_signalLength);
+                byte[] result = m_con.ExecuteCommand((byte)CommandProtocol.Get_THRProfileY, null, m_signalLength);
                 busyStatus = false;
                 return result;
             }
-            catch (Exception trough)
+            catch (Exception exp)
             {
                 busyStatus = false;
-                throw new Exception("Error getting THR profile " + trough.Message);
+                throw new Exception("Error getting THR profile " + exp.Message);
             }
         }
 
@@ -507,10 +507,10 @@ namespace LaserSensorCore.Sensor
                 busyStatus = false;
                 return result;
             }
-            catch (Exception trough)
+            catch (Exception exp)
             {
                 busyStatus = false;
-                throw new Exception("Error setting mode " + trough.Message);
+                throw new Exception("Error setting mode " + exp.Message);
             }
         }
 
@@ -524,7 +524,7 @@ namespace LaserSensorCore.Sensor
                 busyStatus = true;
                 // Byte 0 is shown as it is, and byte 1 is split into its high and low nibbles.
                 // Example: {3, 0x21} gives "3__2v1".
-                byte[] fwInformationArray = m_con.ExecuteCommand(0xF0, null, 2);
+                byte[] fwInformationArray = m_con.ExecuteCommand((byte)CommandProtocol.Get_FWVersion, null, 2);
                 byte partOne = fwInformationArray[1];
                 byte partTwo = fwInformationArray[1];
                 partOne >>= 4;
@@ -532,10 +532,10 @@ namespace LaserSensorCore.Sensor
                 busyStatus = false;
                 return (fwInformationArray[0].ToString(CultureInfo.InvariantCulture) + "__" + partOne.ToString(CultureInfo.InvariantCulture) + "v" + partTwo.ToString(CultureInfo.InvariantCulture));
             }
-            catch (Exception trough)
+            catch (Exception exp)
             {
                 busyStatus = false;
-                throw new Exception("Error getting FW version " + trough.Message);
+                throw new Exception("Error getting FW version " + exp.Message);
             }
         }
 
@@ -552,9 +552,9 @@ namespace LaserSensorCore.Sensor
 
                 busyStatus = true;
                 byte[] addressAck = new byte[1];
-                while (addressAck[0] != 0xA0)
+                while (addressAck[0] != (byte)CommandProtocol.Get_EEPROMData)
                 {
-                    addressAck = m_con.ExecuteCommand(0xA0, null, 1);
+                    addressAck = m_con.ExecuteCommand((byte)CommandProtocol.Get_EEPROMData, null, 1);
                 }
 
                 byte[] result = m_con.ExecuteCommand(0x00, new byte[] { _address.HighByte, _address.LowByte, (byte)(_size - 1) }, _size);
@@ -563,10 +563,10 @@ namespace LaserSensorCore.Sensor
  
                 return result;
             }
-            catch (Exception trough)
+            catch (Exception exp)
             {
                 busyStatus = false;
-                throw new Exception("Error getting EEPROM " + trough.Message);
+                throw new Exception("Error getting EEPROM " + exp.Message);
             }
         }
 
@@ -582,20 +582,19 @@ namespace LaserSensorCore.Sensor
 
             busyStatus = true;
             byte[] addressAck = new byte[1];
-            while (addressAck[0] != 0xB0)
+            while (addressAck[0] != (byte)CommandProtocol.Set_EEPROMData)
             {
-                addressAck = m_con.ExecuteCommand(0xB0, null, 1);
+                addressAck = m_con.ExecuteCommand((byte)CommandProtocol.Set_EEPROMData, null, 1);
             }
 
             m_con.ExecuteCommand(0x00, new byte[] { _address.HighByte, _address.LowByte, (byte)(_data.Length - 1) }, 0);
-            byte[] result = m_con.ExecuteCommand(0x00, _data, 1);
-            byte chk = result[0];
+            m_con.ExecuteCommand(0x00, _data, 1);
             busyStatus = false;
             }
-            catch (Exception trough)
+            catch (Exception exp)
             {
                 busyStatus = false;
-                throw new Exception("Error setting EEPROM " + trough.Message);
+                throw new Exception("Error setting EEPROM " + exp.Message);
             }
 
         }
