@@ -130,7 +130,7 @@ namespace LaserSensorCore.Components
             {
                 try
                 {
-                    IPAddress tmp = IPAddress.Parse(tbMain.Text);
+                    IPAddress.Parse(tbMain.Text);
                     correct = true;
                 }
                 catch (Exception) { correct = false; }

@@ -54,7 +54,7 @@ namespace LaserSensorCore.Components
 
             // Width must be set and the list non-empty, otherwise the integer division throws on
             // zero count.
-            int width = (int)Width/(int)_modes.Count;
+            int width = (int)Width/_modes.Count;
 
             for (int i = 0; i < _modes.Count; i++)
             {

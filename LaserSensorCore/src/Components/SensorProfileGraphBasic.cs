@@ -111,22 +111,22 @@ namespace LaserSensorCore.Components
 
             // The axis origin is 20 units in from the left and bottom edges, at (20, 620). Each
             // arm is 30 units long and each arrowhead arm is 5.
-            int labelY1 = HEIGHT-20;
-            int labelY2 = 20;
-            int labelBig = 5;
-            int labelX2 = 30;
+            int originY = HEIGHT-20;
+            int originX = 20;
+            int arrowSize = 5;
+            int armLength = 30;
             // These are the X arm to (50, 620) and the Y arm to (20, 590).
-            labelBasis(labelY2, labelY1, labelY2 + labelX2, labelY1);
-            labelBasis(labelY2, labelY1, labelY2, labelY1 - labelX2);
+            labelBasis(originX, originY, originX + armLength, originY);
+            labelBasis(originX, originY, originX, originY - armLength);
             // The next two lines form the arrowhead at the tip of the Y arm.
-            labelBasis(labelY2 - labelBig, labelY1 + labelBig - labelX2, labelY2, labelY1 - labelX2);
-            labelBasis(labelY2 + labelBig, labelY1 + labelBig - labelX2, labelY2, labelY1 - labelX2);
+            labelBasis(originX - arrowSize, originY + arrowSize - armLength, originX, originY - armLength);
+            labelBasis(originX + arrowSize, originY + arrowSize - armLength, originX, originY - armLength);
             // The next two lines form the arrowhead at the tip of the X arm.
-            labelBasis(labelY2 + labelX2 - labelBig, labelY1 - labelBig, labelY2 + labelX2, labelY1);
-            labelBasis(labelY2 + labelX2 - labelBig, labelY1 + labelBig, labelY2 + labelX2, labelY1);
+            labelBasis(originX + armLength - arrowSize, originY - arrowSize, originX + armLength, originY);
+            labelBasis(originX + armLength - arrowSize, originY + arrowSize, originX + armLength, originY);
             Label lblInt = new Label();
             lblInt.Content = "INTENSITY";
-            lblInt.Margin = new Thickness(labelY2-15, labelY1-40, 0, 0);
+            lblInt.Margin = new Thickness(originX-15, originY-40, 0, 0);
             lblInt.Foreground = Brushes.Gray;
             // Rotated -90 degrees so the text runs up along the vertical axis.
             lblInt.RenderTransform = new RotateTransform(-90);
@@ -134,7 +134,7 @@ namespace LaserSensorCore.Components
 
             Label lblX = new Label();
             lblX.Content = "PIXEL";
-            lblX.Margin = new Thickness(labelY2+40, labelY1-15, 0,0);
+            lblX.Margin = new Thickness(originX+40, originY-15, 0,0);
             lblX.Foreground = Brushes.Gray;
 
             this.Children.Add(lblX);

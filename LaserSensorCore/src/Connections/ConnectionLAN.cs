@@ -176,7 +176,7 @@ namespace LaserSensorCore.Connections
 
                     // The byte count from Read is not checked; since Available already reached
                     // _respondSize, one Read normally fills the buffer.
-                    int bytesRead = m_netStream.Read(respond, 0, respond.Length);
+                    m_netStream.Read(respond, 0, respond.Length);
                     
 
                     return respond;
