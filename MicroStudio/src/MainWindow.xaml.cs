@@ -57,7 +57,7 @@ namespace MicroStudio
         private int MinX = int.MaxValue;
         private int MaxX = int.MinValue;
 
-        private string m_defauultAppXmlFile = "settings.xml";
+        private string m_defaultAppXmlFile = "settings.xml";
 
         // ** Limits
         private Timer m_TimerAnimation = new Timer();
@@ -410,7 +410,7 @@ namespace MicroStudio
         //Live Measure Tab
         private void setDefaultValuesFromAppXml()
         {
-            m_xmlAppConf = new WindowSettings.XMLAppConf(m_defauultAppXmlFile);
+            m_xmlAppConf = new WindowSettings.XMLAppConf(m_defaultAppXmlFile);
             ethernetConnector.SelectedIP = m_xmlAppConf.DefaultIP;
             serialConnector.DefaultComPort = m_xmlAppConf.DefaultCom;
             m_activeUnit = m_xmlAppConf.DefaultUnit;
@@ -667,41 +667,33 @@ namespace MicroStudio
         {
             // Raw pixel value times SPIX_SIZE over 1000 gives mm. Example: 4000 px at size 0.4375
             // gives 1.75 mm.
-            double d = ((_value) / 1000.0) * m_xmlConf.SPIX_SIZE;
-            return d;
+            return (_value / 1000.0) * m_xmlConf.SPIX_SIZE;
         }
 
         private double units_toMM(double _value)
         {
-            double value = _value;
-            double d = (value / 1000.0) * m_xmlConf.SPIX_SIZE;
-            return d;
+            return (_value / 1000.0) * m_xmlConf.SPIX_SIZE;
         }
 
         private double units_toIN(int _value)
         {
-            double value = _value;
-            return units_toMM(value) / 25.4;
+            return units_toMM(_value) / 25.4;
         }
 
         private double units_toIN(double _value)
         {
-            double value = _value;
-            return units_toMM(value) / 25.4;
+            return units_toMM(_value) / 25.4;
         }
 
         private int units_fromMM(double _value)
         {
-            double d = _value;
             // Truncates toward zero, so going mm to px to mm can lose up to one pixel.
-            double i = (int)(d * 1000.0 / m_xmlConf.SPIX_SIZE);
-            return (int)i;
+            return (int)(_value * 1000.0 / m_xmlConf.SPIX_SIZE);
         }
 
         private int units_fromIN(double _value)
         {
-            double d = _value;
-            return units_fromMM(d * 25.4);
+            return units_fromMM(_value * 25.4);
         }
 
         private void afterUnitChange()
@@ -851,9 +843,9 @@ namespace MicroStudio
                 double minX = m_xmlConf.SPIX_RANGE;
                 double maxX = 0;
 
-                // The first 5 history values are skipped, matching IGNORED_VALUES, so old readings
-                // do not widen the limits.
-                for (int i = 5; i < m_values.ValueField.Count; i++)
+                // The first IGNORED_VALUES history values are skipped, as in the graph, so old
+                // readings do not widen the limits.
+                for (int i = IGNORED_VALUES; i < m_values.ValueField.Count; i++)
                 {
                     double val = m_values.ValueField.ElementAt(i);
                     if (val < minX)
@@ -955,8 +947,7 @@ namespace MicroStudio
             double avg_value = 0;
             foreach (double value in m_values.ValueField)
             {
-                double val = value;
-                avg_value += val;
+                avg_value += value;
             }
             // An empty history has no average to centre on, so the limits stay as they are.
             if (m_values.ValueField.Count == 0)
@@ -1005,11 +996,9 @@ namespace MicroStudio
 
             double suplPix = (m_highLimit - m_lowLimit) / 2;
             double avg_value = 0;
-            double val;
             foreach (double value in m_values.ValueField)
             {
-                val = value;
-                avg_value += val;
+                avg_value += value;
             }
             if (m_values.ValueField.Count == 0)
             {
@@ -1233,7 +1222,6 @@ namespace MicroStudio
             {
                 m_sensor.stopTimer();
                 btnSaveProfile.IsEnabled = false;
-                DateTime dtime = System.DateTime.Now;
                 String fileName = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString("00") + DateTime.Now.Day.ToString("00") + "_" + DateTime.Now.Hour.ToString("00") + DateTime.Now.Minute.ToString("00") + DateTime.Now.Second.ToString("00");
                 string dir = "Profiles";
 
@@ -1400,7 +1388,7 @@ namespace MicroStudio
                         {
                             // Drawing is skipped at 15000 or more values; a polyline of that size
                             // is too slow to redraw every 300 ms.
-                            if (m_streamValuesX.Count < 15000)
+                            if (m_streamValuesX.Count < STREAM_VALUES_SIZE)
                             {
                                 processStreamValues();
                             }
@@ -1829,15 +1817,15 @@ namespace MicroStudio
 
                     int min = int.MaxValue;
                     int max = int.MinValue;
-                    foreach (double value in values)
+                    foreach (int value in values)
                     {
                         if (value < min)
                         {
-                            min = (int)value;
+                            min = value;
                         }
                         if (value > max)
                         {
-                            max = (int)value;
+                            max = value;
                         }
                     }
                     // Pads the range by a quarter of the spread on each side, so the trace does

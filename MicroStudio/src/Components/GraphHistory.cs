@@ -124,7 +124,7 @@ namespace MicroStudio.Components
         }
 
         //F: Draw limits in values upper and lower. 
-        public void drawLimits(double _multiplicator, double _lowLimitPos, double _highimitPos)
+        public void drawLimits(double _multiplicator, double _lowLimitPos, double _highLimitPos)
         {
             Line lowLine = new Line();
             Line highLine = new Line();
@@ -147,7 +147,7 @@ namespace MicroStudio.Components
                 double low = m_lowLimit * m_xmlConf.SPIX_SIZE / 1000.0;
                 double high = m_highLimit * m_xmlConf.SPIX_SIZE / 1000.0;
                 lowLabel.Content = low.numberToThreeDecimals() + "  mm";
-                highLabel.Content = high.numberToThreeDecimals() + "  mm"; ;
+                highLabel.Content = high.numberToThreeDecimals() + "  mm";
             }
             else if (this.m_activeUnit == Units.Inches)
             {
@@ -156,13 +156,13 @@ namespace MicroStudio.Components
                 double low = m_lowLimit * m_xmlConf.SPIX_SIZE / 1000.0 / 25.4;
                 double high = m_highLimit * m_xmlConf.SPIX_SIZE / 1000.0 / 25.4;
                 lowLabel.Content = low.numberToFourDecimals() + "  in";
-                highLabel.Content = high.numberToFourDecimals() + "  in"; ;
+                highLabel.Content = high.numberToFourDecimals() + "  in";
             }
 
             // The low label sits 30 units above its line and the high label just below its own, so
             // both stay inside the band.
             lowLabel.Margin = new Thickness(10, _lowLimitPos - 30, 0, 0);
-            highLabel.Margin = new Thickness(10, _highimitPos, 0, 0);
+            highLabel.Margin = new Thickness(10, _highLimitPos, 0, 0);
 
             this.Children.Add(lowLabel);
             this.Children.Add(highLabel);
@@ -176,8 +176,8 @@ namespace MicroStudio.Components
 
             highLine.X1 = 0;
             highLine.X2 = WIDTH;
-            highLine.Y1 = _highimitPos;
-            highLine.Y2 = _highimitPos;
+            highLine.Y1 = _highLimitPos;
+            highLine.Y2 = _highLimitPos;
 
             lowLine.Stroke = Brushes.White;
             highLine.Stroke = Brushes.White;
@@ -207,7 +207,7 @@ namespace MicroStudio.Components
                 max = m_maxValue;
             double min = m_lowLimit - ((m_highLimit - m_lowLimit) / 2);
             if(min < 0)
-                min= min = 0;
+                min = 0;
             // Equal limits leave no range to divide by, so the view is one unit high instead.
             if(max == min)
                 max = min + 1;
