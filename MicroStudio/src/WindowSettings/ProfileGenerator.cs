@@ -53,14 +53,14 @@ namespace MicroStudio.WindowSettings
 
         private void labelBasis(int _X1, int _Y1, int _X2, int _Y2)
         {
-            Line l1 = new Line();
-            l1.X1 = _X1;
-            l1.Y1 = _Y1;
-            l1.X2 = _X2;
-            l1.Y2 = _Y2;
-            l1.Stroke = Brushes.Gray;
-            l1.StrokeThickness = 1;
-            this.canvas.Children.Add(l1);
+            Line line = new Line();
+            line.X1 = _X1;
+            line.Y1 = _Y1;
+            line.X2 = _X2;
+            line.Y2 = _Y2;
+            line.Stroke = Brushes.Gray;
+            line.StrokeThickness = 1;
+            this.canvas.Children.Add(line);
 
 
         }
@@ -117,19 +117,19 @@ namespace MicroStudio.WindowSettings
 
         private void drawLabels()
         {
-            Label l1 = new Label();
-            Label l2 = new Label();
-            l1.Content = "Threshold";
-            l2.Content = "Intensity Profile";
-            l1.Foreground = Brushes.DodgerBlue;
-            l2.Foreground = Brushes.Red;
+            Label lblThreshold = new Label();
+            Label lblProfile = new Label();
+            lblThreshold.Content = "Threshold";
+            lblProfile.Content = "Intensity Profile";
+            lblThreshold.Foreground = Brushes.DodgerBlue;
+            lblProfile.Foreground = Brushes.Red;
             double px = canvas.Width / 60;
-            l1.FontSize = px;
-            l2.FontSize = px;
-            l1.Margin = new Thickness(px, px * 2, 0, 0);
-            l2.Margin = new Thickness(px, px*0.5, 0, 0);
-            this.canvas.Children.Add(l1);
-            this.canvas.Children.Add(l2);
+            lblThreshold.FontSize = px;
+            lblProfile.FontSize = px;
+            lblThreshold.Margin = new Thickness(px, px * 2, 0, 0);
+            lblProfile.Margin = new Thickness(px, px*0.5, 0, 0);
+            this.canvas.Children.Add(lblThreshold);
+            this.canvas.Children.Add(lblProfile);
 
         }
 
