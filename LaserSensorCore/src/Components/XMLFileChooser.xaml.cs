@@ -59,8 +59,7 @@ namespace LaserSensorCore.Components
         {
             get 
             {
-                XMLConfigurations xconf = null;
-                return xconf;
+                return null;
             }
             // Only fills in the labels; value must not be null. EEPROM user range is shown as
             // "From: low  To: high".
